@@ -1,0 +1,151 @@
+using System.Drawing;
+using System.Drawing.Drawing2D;
+
+namespace CoreEngine.Print.Barcode {
+    /// <summary>
+    /// Route label. It uses the same layout and drawing as BarcodeBitmap, but the right half of the
+    /// date row is captioned as the recipient's index and the name row as the locality. Create
+    /// still fills them from Phone and Name.
+    /// </summary>
+    public class BarcodeRouteBitmap : BarcodeBitmapAstract {
+        public override Bitmap Create(BarcodeInfoBase barcodeInfo) {
+            // BarcodeRouteInfo derives from BarcodeInfo, so this cast succeeds for the type mapped
+            // to this class. Any other type leaves lBarcodeInfo null, and the IsSelfTaking read
+            // throws.
+            var lBarcodeInfo = barcodeInfo as BarcodeInfo;
+            // DrawBaseBitmap prints these captions, so they are set before CreateBaseBitmap runs.
+            phoneInfo = "Индекс получателя:";
+            fioInfo = "Населённый пункт получателя:";
+
+            if (lBarcodeInfo.IsSelfTaking) {
+                dateInfo = "Дата самовывоза:";
+                addressInfo = "Адрес самовывоза";
+            }
+            else {
+                dateInfo = "Дата доставки:";
+                addressInfo = "Адрес доставки";
+            }
+
+            baseBitmap = CreateBaseBitmap();
+            var outBitmap = baseBitmap;
+            using (var g = Graphics.FromImage(outBitmap)) {
+                g.SmoothingMode = SmoothingMode.HighQuality;
+                g.CompositingQuality = CompositingQuality.HighQuality;
+                var extarnalFont = new Font("times new roman", 0.25f, GraphicsUnit.Inch);
+
+                using (var myPen = new Pen(Color.Black)) {
+                    var format = new StringFormat();
+                    format.LineAlignment = StringAlignment.Center;
+                    format.Alignment = StringAlignment.Center;
+                    // Both numbers share barcodeNumberRect, the top third of areas[0]: the barcode
+                    // number is right-aligned and the pallet number left-aligned. Font height is
+                    // half the strip height in inches.
+                    g.DrawString(
+                        lBarcodeInfo.BarcodeNumber,
+                        new Font("times new roman", barcodeNumberRect.Height / (float) DPI / 2,
+                                 FontStyle.Bold, GraphicsUnit.Inch),
+                                 Brushes.Black,
+                        OffsetRectangle(barcodeNumberRect),
+                        new StringFormat() {Alignment = StringAlignment.Far});
+                    g.DrawString(
+                        lBarcodeInfo.PalleteNumber,
+                        new Font("times new roman", barcodeNumberRect.Height / (float) DPI / 2,
+                                 FontStyle.Bold, GraphicsUnit.Inch),
+                        Brushes.Black,
+                        OffsetRectangle(barcodeNumberRect));
+                    var font = new Font("times new roman", (float) (areas[0].Height / (float) DPI / 2.2),
+                                        FontStyle.Bold, GraphicsUnit.Inch);
+
+                    font = GetFont(g, lBarcodeInfo.Number, font, areas[0].Width);
+
+                    g.DrawString(lBarcodeInfo.Number,
+                                 font,
+
+                                 Brushes.Black,
+                                 OffsetRectangle(areas[0]), format);
+                    g.DrawString(lBarcodeInfo.Date,
+                                 extarnalFont,
+
+                                 Brushes.Black,
+                                 OffsetRectangle(areas[4]));
+
+                    // Values separated by ';' or ',' are stacked in the right half of the date
+                    // row. A null Phone draws nothing.
+                    var arphons = lBarcodeInfo.Phone != null ? lBarcodeInfo.Phone.Split(new[] {';', ','}) : new string[] {};
+                    // Example: 2 values give 0.25 / 1.3 ≈ 0.19 in, and 3 give ≈ 0.13 in. A single
+                    // value keeps 0.25 in.
+                    var newFontHeight = arphons.Length > 1 ? 0.25f / (arphons.Length * 0.65f) : 0.25f;
+                    var helpFont = new Font("times new roman", newFontHeight, GraphicsUnit.Inch);
+                    var renct = areas[5];
+
+                    foreach (var phone in arphons) {
+                        g.DrawString(phone.Trim(),
+                                     helpFont,
+
+                                     Brushes.Black,
+                                     OffsetRectangle(renct));
+                        // The next line starts one font height lower, converted from inches to
+                        // pixels through DPI.
+                        renct.Y = (int) (renct.Y + helpFont.Size * DPI);
+                    }
+
+
+                    g.DrawString(lBarcodeInfo.Address,
+                                 GetFont(g, lBarcodeInfo.Address, extarnalFont, areas[2].Width),
+                                 Brushes.Black,
+                                 OffsetRectangle(areas[2]));
+                    g.DrawString(lBarcodeInfo.Name,
+                                 GetFont(g, lBarcodeInfo.Name, extarnalFont, areas[3].Width),
+                                 Brushes.Black,
+                                 OffsetRectangle(areas[3]));
+                }
+
+                g.Flush();
+            }
+            return outBitmap;
+        }
+
+        /// <summary>
+        /// Layout for bmpheight 280: the top box is 100 px, and three 60 px rows start at y 100,
+        /// 160 and 220, each drawn 59 px high.
+        /// </summary>
+        protected override void DrawBaseBitmap(Graphics g, int width, int bmpheight) {
+            helperFont = new Font("times new roman", 0.15f, GraphicsUnit.Inch);
+           
+            using (var myPen = new Pen(Color.Black)) {
+                var rect0 = new Rectangle(offset, 0, width - 2, (int) (bmpheight/2.8));
+                barcodeNumberRect = rect0;
+                barcodeNumberRect.Height = rect0.Height/3;
+                g.DrawRectangle(myPen, rect0);
+                areas.Add(rect0);
+                var dHeight = (bmpheight - rect0.Height)/3;
+
+                for (var i = 0; i < 3; i++) {
+                    var rect = new Rectangle(offset, dHeight*i + rect0.Height, width - 2, dHeight - 1);
+                    g.DrawRectangle(myPen, rect);
+                    areas.Add(rect);
+                }
+
+                // These are the left and right halves of areas[1], so they must be added after the
+                // loop. Only the left half is outlined, and its right edge divides the row.
+                areas.Add(new Rectangle(areas[1].X, areas[1].Y, areas[1].Width/2, areas[1].Height));
+                g.DrawRectangle(myPen, areas[4]);
+                areas.Add(new Rectangle(width/2 + offset, areas[1].Y, areas[1].Width/2, areas[1].Height));
+                g.DrawString(dateInfo,
+                             helperFont, Brushes.Black,
+                             areas[4]);
+                g.DrawString(phoneInfo, helperFont, Brushes.Black,
+                             areas[5]);
+
+
+                g.DrawString(addressInfo,
+                             helperFont, Brushes.Black,
+                             areas[2]);
+                g.DrawString(fioInfo,
+                             helperFont, Brushes.Black,
+                             areas[3]);
+            }
+            g.Flush();
+        }
+    }
+}
