@@ -86,14 +86,16 @@ namespace ImageProcessing
                 using (var image = Image.FromStream(tiffFileStrm, false, false))
                 {
                     var dimension = new FrameDimension(image.FrameDimensionsList[0]);
-                    // Selecting the frame decides which page Save writes.
+                    // Selecting the frame decides which page is copied; libgdiplus saves every
+                    // frame of a multi-page image, so only the copy is saved.
                     image.SelectActiveFrame(dimension, pageNum);
 
                     var parameters = new EncoderParameters(1);
                     parameters.Param[0] = new EncoderParameter(tiffEncoder, (long)tiffCompression);
 
                     ImageCodecInfo info = GetEncoderInfo("image/tiff");
-                    image.Save(memoryStrm, info, parameters);
+                    using (var page = new Bitmap(image))
+                        page.Save(memoryStrm, info, parameters);
 
                     return memoryStrm.ToArray();
                 }

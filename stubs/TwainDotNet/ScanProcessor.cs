@@ -1,0 +1,163 @@
+// Stand-in for the scanner library (not served) and for the scanner device: the devices are the
+// subfolders of the folder named by the environment variable TWAIN_STANDIN_DEVICES, and a device's
+// pages are its files in name order.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using TwainDotNet.Interfaces;
+using Utilities;
+
+namespace TwainDotNet
+{
+    /// <summary>
+    /// Сканирование с устройства-папки: страницы передаются по одной через очередь сообщений окна,
+    /// заданного SetMessageHook.
+    /// </summary>
+    public class ScanProcessor : IDisposable
+    {
+        /// <summary>
+        /// Режим цвета; имена и порядок те же, что в настройках программы.
+        /// </summary>
+        public enum ScanColorSettings
+        {
+            Color,
+            Gray,
+            BlackAndWhite,
+            GrayWithFilter
+        }
+
+        private IWindowsMessageHook _messageHook;
+
+        private string _devicePath;
+
+        private bool _break;
+
+        public event Action<int> OnBeforeTransferEvent;
+
+        public event Action<byte[], string, int> OnPostTransferEvent;
+
+        public event Action<string> OnPostAllTransfersEvent;
+
+        /// <summary>
+        /// Спрашивается после последней страницы при SupportScanRepeater; true - сканировать ещё раз.
+        /// </summary>
+        public Func<bool> CallBackRepeaterMessage { get; set; }
+
+        public int? Resolution { get; set; }
+
+        public bool Feeder { get; set; }
+
+        public bool UserLetterFormatter { get; set; }
+
+        public bool SupportLogger { get; set; }
+
+        public bool EnableIsIsScanning { get; set; }
+
+        public DirectionDpiSettings DirectionDpi { get; set; }
+
+        public ScanColorSettings Color { get; set; }
+
+        public string DefaultScannerName { get; set; }
+
+        public bool UseScannerSettings { get; set; }
+
+        public bool UseDuplex { get; set; }
+
+        public short Brightness { get; set; }
+
+        public short Contrast { get; set; }
+
+        public bool ShowIndicator { get; set; }
+
+        public bool ShowUI { get; set; }
+
+        public bool SupportScanRepeater { get; set; }
+
+        public string ErrorMessage { get; private set; }
+
+        private static string DevicesPath
+        {
+            get { return Environment.GetEnvironmentVariable("TWAIN_STANDIN_DEVICES"); }
+        }
+
+        public void SetMessageHook(IWindowsMessageHook messageHook)
+        {
+            _messageHook = messageHook;
+        }
+
+        /// <summary>
+        /// Имена устройств по алфавиту; при showOnlyWIAScanners только содержащие "WIA".
+        /// </summary>
+        public List<string> GetTwainScannerList(bool showOnlyWIAScanners, bool showTwainPriorScanners)
+        {
+            if (string.IsNullOrEmpty(DevicesPath) || !Directory.Exists(DevicesPath))
+            {
+                return new List<string>();
+            }
+            return Directory.GetDirectories(DevicesPath)
+                .Select(Path.GetFileName)
+                .Where(name => !showOnlyWIAScanners || name.Contains("WIA"))
+                .OrderBy(name => name, StringComparer.Ordinal)
+                .ToList();
+        }
+
+        public bool OpenScanner(bool fAllowDS)
+        {
+            if (!GetTwainScannerList(false, false).Contains(DefaultScannerName))
+            {
+                ErrorMessage = "Сканер \"" + DefaultScannerName + "\" не найден";
+                return false;
+            }
+            _devicePath = Path.Combine(DevicesPath, DefaultScannerName);
+            return true;
+        }
+
+        /// <summary>
+        /// Ставит сканирование в очередь сообщений окна и сразу возвращает управление.
+        /// </summary>
+        public bool BeginScanProcess(bool isUI)
+        {
+            _break = false;
+            Control.FromHandle(_messageHook.WindowHandle).BeginInvoke(new Action(Scan));
+            return true;
+        }
+
+        /// <summary>
+        /// После вызова страниц больше не передаётся; сканирование завершается OnPostAllTransfersEvent.
+        /// </summary>
+        public void BreakScan()
+        {
+            _break = true;
+        }
+
+        private void Scan()
+        {
+            var page = 0;
+            do
+            {
+                foreach (var file in Directory.GetFiles(_devicePath).OrderBy(f => f, StringComparer.Ordinal))
+                {
+                    if (_break)
+                    {
+                        break;
+                    }
+                    OnBeforeTransferEvent?.Invoke(page);
+                    if (_break)
+                    {
+                        break;
+                    }
+                    OnPostTransferEvent?.Invoke(File.ReadAllBytes(file), null, page);
+                    page++;
+                }
+            } while (!_break && SupportScanRepeater && CallBackRepeaterMessage());
+            OnPostAllTransfersEvent?.Invoke(null);
+        }
+
+        public void Dispose()
+        {
+            _break = true;
+        }
+    }
+}
