@@ -788,7 +788,7 @@ namespace CoreEngine
             {
                 ResetImage(false, false);
                 // Set on the field, so the cached file type is kept.
-                _data = ImageSaveHelper.ImageToByteArray(changedImage);
+                _data = ImageHelper.ImageToByteArray(changedImage);
             }
         }
 

@@ -147,5 +147,19 @@ namespace CoreEngine
                 return false;
             return Swap(this.CurPosition, this.CurPosition - 1);
         }
+
+        /// <summary>
+        /// Переносит текущее изображение на указанную позицию (со сдвигом остальных), как
+        /// MiniPreViewControl.Swap; вне диапазона ничего не делает
+        /// </summary>
+        public bool MoveToPosition(int position)
+        {
+            var cur = this.CurPosition;
+            if (cur < 0 || position < 0 || position > Count - 1)
+                return false;
+            this.RemoveAt(cur);
+            this.Insert(position, Current);
+            return true;
+        }
     }
 }

@@ -353,7 +353,7 @@ namespace CoreEngine
 
             // The placeholder image is shown at the insertion point before any page is decoded, so
             // the preview is not set while pages are read, which would block the interface.
-            var ioWait = new ImageObject(Resources.wait.ImageToByteArray()); //добавим пустышку - чтоб не было установки превью (она блокирует интерфейс)
+            var ioWait = new ImageObject(ImageHelper.ImageToByteArray(Resources.wait)); //добавим пустышку - чтоб не было установки превью (она блокирует интерфейс)
 
             //получаем список страниц и сохраняем во временные файлы
             try

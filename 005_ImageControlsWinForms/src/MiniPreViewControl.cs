@@ -41,7 +41,7 @@ namespace ImageControls.WinForms
         {
             this.InitializeComponent();
 
-            View = View.Thumbnails;
+            View = Manina.Windows.Forms.View.Thumbnails;
             ImageSize = new Size(75, 75);
         }
 
@@ -157,7 +157,9 @@ namespace ImageControls.WinForms
 
         public void ScrollToItem(ImageObject addedImage)
         {
-
+            var item = Items.FirstOrDefault(i => i.Tag == addedImage);
+            if (item != null)
+                EnsureVisible(item.Index);
         }
 
         /// <summary>
@@ -325,7 +327,7 @@ namespace ImageControls.WinForms
             {
                 if ((bool)WaitingHelper.Wait(this, Resources.SavingImages + "...", false, false, new Func<bool>(() =>
                 {
-                    WaitingHelper.ChangeVisible();
+                    WaitingHelper.ChangeVisible(true);
 
                     this.ImageManager.SaveImages(selectedImages, (ImageObjectManager.ImageTypeSettings)dialog.FilterIndex, dialog.FileName);
 
@@ -360,7 +362,7 @@ namespace ImageControls.WinForms
 
             bool isSaved = (bool)WaitingHelper.Wait(this, Resources.BookletCreating + "...", false, false, new Func<bool>(() =>
             {
-                WaitingHelper.ChangeVisible();
+                WaitingHelper.ChangeVisible(true);
 
                 if (isFromFile)
                 {

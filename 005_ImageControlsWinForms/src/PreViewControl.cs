@@ -4,6 +4,7 @@ namespace ImageControls.WinForms
 	using System.ComponentModel;
 	using System.Drawing;
 	using CoreEngine;
+	using Validator = CoreEngine.Validator;
 	using ImageControls.WinForms.Properties;
 	using System.Windows.Forms;
 	using System.Text;
@@ -453,7 +454,7 @@ namespace ImageControls.WinForms
 
             try
             {
-                Image img = imgObj?.Data;
+                byte[] img = imgObj?.Data;
 
                 ((ISupportInitialize)this.pictureBoxPreview).BeginInit();
 

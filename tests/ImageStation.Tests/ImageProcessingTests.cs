@@ -20,7 +20,7 @@ namespace ImageStation.Tests
             { '*', "010010100" }, { 'A', "100001001" }, { '1', "100100001" }, { '2', "001100001" }
         };
 
-        private static Bitmap DrawCode39(string text, PixelFormat format)
+        internal static Bitmap DrawCode39(string text, PixelFormat format)
         {
             var dark = new List<bool>(new bool[20]);
             foreach (char c in "*" + text + "*")

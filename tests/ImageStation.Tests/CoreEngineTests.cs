@@ -1,0 +1,216 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using CoreEngine;
+using CoreEngine.ImageControls;
+using CoreEngine.Print;
+using CoreEngine.Validator;
+using ImageControls.WinForms;
+using ImageProcessing;
+using PdfSharp.Drawing;
+using PdfSharp.Pdf;
+using Xunit;
+using SaveType = CoreEngine.ImageObjectManager.ImageTypeSettings;
+
+namespace ImageStation.Tests
+{
+    /// <summary>
+    /// Тесты печати всех классов ждут свой PDF от одного принтера CUPS-PDF, поэтому идут в одной коллекции.
+    /// </summary>
+    [Collection("Printer")]
+    public class CoreEngineTests
+    {
+        private readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "CoreEngineTests", Guid.NewGuid().ToString("N"))).FullName;
+
+        /// <summary>
+        /// Белая картинка PNG.
+        /// </summary>
+        private ImageObject Picture(int width, int height)
+        {
+            var path = Path.Combine(_dir, Guid.NewGuid().ToString("N") + ".png");
+            using (var bitmap = new Bitmap(width, height))
+            {
+                using (var graphics = Graphics.FromImage(bitmap))
+                    graphics.Clear(Color.White);
+                bitmap.Save(path, ImageFormat.Png);
+            }
+            return new ImageObject(path);
+        }
+
+        /// <summary>
+        /// Картинки шириной 10, 20, 30...
+        /// </summary>
+        private List<ImageObject> Pictures(int count)
+        {
+            return Enumerable.Range(1, count).Select(i => Picture(10 * i, 10)).ToList();
+        }
+
+        /// <summary>
+        /// PDF с пустыми страницами заданных размеров (в пунктах).
+        /// </summary>
+        private string Pdf(params Size[] pages)
+        {
+            var path = Path.Combine(_dir, Guid.NewGuid().ToString("N") + ".pdf");
+            using (var document = new PdfDocument())
+            {
+                foreach (var size in pages)
+                {
+                    var page = document.AddPage();
+                    page.Width = XUnit.FromPoint(size.Width);
+                    page.Height = XUnit.FromPoint(size.Height);
+                }
+                document.Save(path);
+            }
+            return path;
+        }
+
+        /// <summary>
+        /// Число читаемых страниц файла: картинка - одна, PDF и TIFF - по страницам.
+        /// </summary>
+        private static int Pages(string path)
+        {
+            var io = new ImageObject(path);
+            return (io.IsImage() ? new List<ImageObject> { io } : io.GetInnerPages(true)).Count(p => p.Image != null);
+        }
+
+        [Fact]
+        public void DocumentsBecomePages()
+        {
+            var tiff = Path.Combine(_dir, "three.tiff");
+            var pictures = Pictures(3);
+            ImageSaveHelper.SaveToTiff(3, tiff, i => (Bitmap)pictures[i].Image);
+            Assert.Equal(new[] { 10, 20, 30 }, new ImageObject(tiff).GetInnerPages(true).Select(p => p.Image.Width));
+
+            // 72 и 144 пункта при 150 dpi
+            var pdf = Pdf(new Size(72, 144), new Size(144, 72));
+            Assert.Equal(new[] { 150, 300 }, new ImageObject(pdf).GetInnerPages(true).Select(p => p.Image.Width));
+
+            var jpeg = Path.Combine(_dir, "a.jpg");
+            pictures[0].Image.Save(jpeg, ImageFormat.Jpeg);
+            Assert.True(new ImageObject(jpeg).IsImage());
+            Assert.True(pictures[0].IsImage());
+
+            var text = Path.Combine(_dir, "a.txt");
+            File.WriteAllText(text, "text");
+            var unknown = new ImageObject(text);
+            Assert.Equal(FileType.Unknown, unknown.GetFileType().FileType);
+            Assert.NotNull(unknown.Image);
+        }
+
+        /// <summary>
+        /// Предпросмотр, запоминающий показанное изображение.
+        /// </summary>
+        private class Preview : IPreViewControl
+        {
+            public ImageObject Shown;
+            public void SetImage(ImageObject imgObj) { Shown = imgObj; }
+            public ImageObjectManager ImageManager { get; set; }
+            public void ReloadCurrentImage() { }
+            public bool ShowWaitingImage { get; set; }
+        }
+
+        [Fact]
+        public void NavigateAndReorder()
+        {
+            var strip = new MiniPreViewControl();
+            var preview = new Preview();
+            var manager = new ImageObjectManager(new ControlsManager(strip, preview));
+            manager.AddImages(Pictures(4).Select(io => io.FilePath).ToArray(), false);
+            Func<IEnumerable<int>> widths = () => manager.ImageCollection.Select(io => io.Image.Width);
+
+            Assert.True(manager.IsFirst());
+            Assert.True(manager.ToNext());
+            Assert.Same(manager.Current, strip.GetSelectedImages().Single());
+            Assert.Same(manager.Current, preview.Shown);
+
+            Assert.True(manager.MoveBackCurrentImage());
+            Assert.Equal(new[] { 20, 10, 30, 40 }, widths());
+            Assert.False(manager.ToPrevious());
+
+            Assert.True(manager.MoveForwardCurrentDocument());
+            Assert.True(manager.MoveCurrentImageToPosition(3));
+            Assert.Equal(new[] { 10, 30, 40, 20 }, widths());
+            Assert.True(manager.IsLast());
+            Assert.Equal(manager.ImageCollection, strip.GetAllImages());
+
+            Assert.True(manager.ToPrevious());
+            Assert.Equal(40, manager.Current.Image.Width);
+        }
+
+        [Fact]
+        public void RotateRightTurnsPicture()
+        {
+            var io = Picture(40, 20);
+            io.RotateRight();
+            using (var turned = Image.FromStream(new MemoryStream(io.Data)))
+                Assert.Equal(new Size(20, 40), turned.Size);
+        }
+
+        [Fact]
+        public void SaveImagesOfEachTypeStopsAtDemoLimit()
+        {
+            var manager = new ImageObjectManager();
+            var folder = Directory.CreateDirectory(Path.Combine(_dir, "out")).FullName;
+            foreach (var (type, extension) in new[] { (SaveType.Jpeg, "jpg"), (SaveType.Tiff, "tiff"), (SaveType.Pdf, "pdf"), (SaveType.MultipageTiff, "tiff"), (SaveType.MultipagePdf, "pdf") })
+            {
+                var path = Path.Combine(folder, type + "." + extension);
+                var images = Pictures(5);
+                Assert.Throws<Exception>(() => manager.SaveImages(images, type, path));
+
+                Assert.Equal(3, images.Count);
+                var multipage = type == SaveType.MultipageTiff || type == SaveType.MultipagePdf;
+                var expected = multipage ? new[] { path } : new[] { 1, 2, 3 }.Select(i => Path.Combine(folder, type + "_" + i + "." + extension)).ToArray();
+                Assert.Equal(expected, Directory.GetFiles(folder, type + "*").OrderBy(f => f));
+                Assert.Equal(multipage ? new[] { 3 } : new[] { 1, 1, 1 }, expected.Select(Pages));
+            }
+        }
+
+        [Fact]
+        public void BookletsHoldFourPagesPerSheet()
+        {
+            var manager = new ImageObjectManager();
+            var fromImages = Path.Combine(_dir, "images.pdf");
+            manager.CreateBookletFromImages(10, 10, Pictures(3), fromImages);
+            Assert.Equal(2, Pages(fromImages));
+
+            var fromFile = Path.Combine(_dir, "file.pdf");
+            manager.CreateBookletFromFile(10, 10, Pdf(Enumerable.Repeat(new Size(72, 144), 5).ToArray()), fromFile);
+            Assert.Equal(4, Pages(fromFile));
+        }
+
+        /// <summary>
+        /// Страницы PDF, который виртуальный принтер CUPS-PDF (принтер по умолчанию) пишет в ~/PDF.
+        /// </summary>
+        internal static int PrintedPages(Action print)
+        {
+            var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
+            var before = Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
+            print();
+            for (long size = -1, i = 0; i < 120; i++)
+            {
+                Thread.Sleep(500);
+                var pdf = Directory.Exists(folder) ? Directory.GetFiles(folder).Except(before).SingleOrDefault() : null;
+                if (pdf != null && size == (size = new FileInfo(pdf).Length))
+                    return Pages(pdf);
+            }
+            return 0;
+        }
+
+        [Fact]
+        public void PrintSendsPagesToDefaultPrinter()
+        {
+            var manager = new ImageObjectManager();
+            manager.ImageCollection.AddRange(Pictures(2));
+            Assert.Equal(2, PrintedPages(() => new Printer().Print(manager)));
+
+            manager.ImageCollection.AddRange(Pictures(3));
+            Exception demo = null;
+            Assert.Equal(3, PrintedPages(() => demo = Record.Exception(() => new Printer().Print(manager))));
+            Assert.NotNull(demo);
+        }
+    }
+}
