@@ -77,7 +77,7 @@ namespace ImageStation
         {
             OpenFileDialog openFileDialog = new OpenFileDialog
             {
-                Filter = string.Format("{0}|*.pdf", Properties.Resources.PDFFiles),
+                Filter = Properties.Resources.PDFFiles,
                 Multiselect = false,
                 RestoreDirectory = true
             };

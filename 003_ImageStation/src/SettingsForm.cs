@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using ImageStation.Enums;
 using ImageStation.Entities;
 using ImageStation.Properties;
+using License.Client;
 
 namespace ImageStation
 {
