@@ -85,7 +85,8 @@ namespace ImageStation.Tests
             ImageSaveHelper.SaveToTiff(3, tiff, i => (Bitmap)pictures[i].Image);
             Assert.Equal(new[] { 10, 20, 30 }, new ImageObject(tiff).GetInnerPages(true).Select(p => p.Image.Width));
 
-            // 72 и 144 пункта при 150 dpi
+            // 72 и 144 пункта при 150 dpi (настройки программы в других тестах меняют это разрешение)
+            ImageObject.DefaultPdfDpi = 150;
             var pdf = Pdf(new Size(72, 144), new Size(144, 72));
             Assert.Equal(new[] { 150, 300 }, new ImageObject(pdf).GetInnerPages(true).Select(p => p.Image.Width));
 
