@@ -31,6 +31,9 @@ namespace CoreEngine.Print.Barcode
             ms = new MemoryStream();
             barcodeBitmap.Save(ms, ImageFormat.Bmp);
             Byte[] bytes = ms.ToArray();
+            var manager = new ImageObjectManager();
+            manager.ImageCollection.Add(new ImageObject(bytes));
+            p.Print(manager);
         }
         public PrinterSettings GetDefaultSettings()
         {
