@@ -28,7 +28,7 @@ namespace ImageStation
 		/// <summary>
 		/// Адрес сайта
 		/// </summary>
-		private readonly string _siteUrl = Properties.Settings.Default.UpdateSiteUrl;
+		private readonly string _siteUrl = "http://updates.example/";
 
 		#endregion
 

@@ -73,6 +73,14 @@ namespace ImageStation.Tests
         /// </summary>
         private List<string> Click(string button, Action<object> answer = null)
         {
+            return Answer(() => _form._toolStrip.Items[button].PerformClick(), answer);
+        }
+
+        /// <summary>
+        /// Выполняет act, отвечая на открытые окна, как Click.
+        /// </summary>
+        internal static List<string> Answer(Action act, Action<object> answer = null)
+        {
             var messages = new List<string>();
             var seen = new HashSet<Form>();
             using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
@@ -92,7 +100,7 @@ namespace ImageStation.Tests
                     }
                 };
                 timer.Start();
-                _form._toolStrip.Items[button].PerformClick();
+                act();
                 Pump();
             }
             return messages;
@@ -133,7 +141,7 @@ namespace ImageStation.Tests
             }
         }
 
-        private static void WaitFor(Func<bool> done)
+        internal static void WaitFor(Func<bool> done)
         {
             for (int i = 0; i < 600 && !done(); i++)
             {

@@ -358,17 +358,5 @@ namespace ImageStation.Properties {
                 this["LicenseServerUrl"] = value;
             }
         }
-        
-        [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost:8085/")]
-        public string UpdateSiteUrl {
-            get {
-                return ((string)(this["UpdateSiteUrl"]));
-            }
-            set {
-                this["UpdateSiteUrl"] = value;
-            }
-        }
     }
 }
