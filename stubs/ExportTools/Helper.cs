@@ -19,12 +19,12 @@ namespace ExportTools.PdfHelper
         }
 
         /// <summary>
-        /// Изображение для PDFsharp (сборка Core читает только JPEG, PNG и BMP): JPEG и PNG как есть,
-        /// прочие форматы (TIFF, GIF, изображения в памяти) через PNG.
+        /// Изображение для PDFsharp (сборка Core читает JPEG, но не всякий PNG: 1-битные и с палитрой нет): JPEG
+        /// как есть, прочие форматы (PNG, TIFF, GIF, изображения в памяти) через PNG от System.Drawing.
         /// </summary>
         internal static XImage ToXImage(Image image, byte[] data)
         {
-            if (data == null || !(image.RawFormat.Equals(ImageFormat.Jpeg) || image.RawFormat.Equals(ImageFormat.Png)))
+            if (data == null || !image.RawFormat.Equals(ImageFormat.Jpeg))
             {
                 var png = new MemoryStream();
                 image.Save(png, ImageFormat.Png);

@@ -241,7 +241,10 @@ namespace ImageStation.Tests
         [Fact]
         public void SaveAllWritesMultipagePdf()
         {
-            Load(false, Png("a", Color.Red), Png("b", Color.Blue));
+            // PNG с палитрой в 2 бита (PDFsharp сам такие не читает)
+            var palette = Path.Combine(_dir, "palette.png");
+            File.WriteAllBytes(palette, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAACgAAAAUAgMAAACCKJcoAAAACVBMVEX/////AAAAAP+3l+0cAAAAGElEQVQI12NgwApYQ0MYGFatWkFDJu0BAOIOF/tR0CTbAAAAAElFTkSuQmCC"));
+            Load(false, Png("a", Color.Red), palette);
             var pdf = Path.Combine(_dir, "all.pdf");
             Click("_btnSaveAll", d => Choose(d, 5, pdf));
             Assert.Equal(2, PDF2ImageHelper.GetPageCount(pdf));
