@@ -8,6 +8,7 @@ using System.Threading;
 using CoreEngine;
 using CoreEngine.ImageControls;
 using CoreEngine.Print;
+using CoreEngine.Scan;
 using CoreEngine.Validator;
 using ImageControls.WinForms;
 using ImageProcessing;
@@ -140,6 +141,35 @@ namespace ImageStation.Tests
 
             Assert.True(manager.ToPrevious());
             Assert.Equal(40, manager.Current.Image.Width);
+        }
+
+        /// <summary>
+        /// Сканирование через TwainWrapper.exe (устройство с "WIA-" в имени), как у COM-хоста. Обработчик
+        /// последней страницы занят, и TwainWrapper завершается раньше, чем Scanner заканчивает сканирование.
+        /// </summary>
+        [Fact]
+        public void ScanThroughTwainWrapperEndsWithEveryPage()
+        {
+            var device = Directory.CreateDirectory(Path.Combine(_dir, "devices", "WIA-Flatbed")).FullName;
+            var pictures = Pictures(3);
+            for (var i = 0; i < 3; i++)
+                File.Copy(pictures[i].FilePath, Path.Combine(device, i + ".png"));
+            Environment.SetEnvironmentVariable("TWAIN_STANDIN_DEVICES", Path.GetDirectoryName(device));
+
+            string[] files = null;
+            using (var scanner = new Scanner())
+            {
+                scanner.PostTransfer += (file, error, page) => Thread.Sleep(page == 2 ? 2000 : 0);
+                scanner.PostAllTransfers += (all, error) => files = all;
+                scanner.SetScanner("WIA-Flatbed");
+                Assert.Empty(MainFormTests.Answer(() =>
+                {
+                    scanner.Scan();
+                    MainFormTests.WaitFor(() => files != null);
+                }));
+                Assert.False(WaitingHelper.IsWaiting);
+            }
+            Assert.Equal(new[] { 10, 20, 30 }, files.Select(file => Image.FromFile(file).Width));
         }
 
         [Fact]

@@ -201,8 +201,8 @@ namespace CoreEngine.Scan
         private void BreakScan()
         {
             // Only the helper-process path sets _process, so in the in-process TWAIN path this
-            // does nothing.
-            if (_process == null)
+            // does nothing. A helper that has already ended needs no answer.
+            if (_process == null || _process.HasExited)
             {
                 return;
             }
@@ -652,8 +652,11 @@ namespace CoreEngine.Scan
             // This reply is written after every line from the helper, even when the handler threw,
             // because the helper waits for "OK" or "HACK_closed" before going on. It uses the copy
             // taken before the switch, because OnPostAllTransfersEvent sets _process to null while
-            // the line is being handled.
-            process.StandardInput.WriteLine(_aborted ? "HACK_closed" : "OK");
+            // the line is being handled. A helper that has already ended needs no answer.
+            if (!process.HasExited)
+            {
+                process.StandardInput.WriteLine(_aborted ? "HACK_closed" : "OK");
+            }
         }
 
         [ComVisible(true)]
