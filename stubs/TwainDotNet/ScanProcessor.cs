@@ -34,6 +34,8 @@ namespace TwainDotNet
 
         private bool _break;
 
+        private Control _window;
+
         public event Action<int> OnBeforeTransferEvent;
 
         public event Action<byte[], string, int> OnPostTransferEvent;
@@ -120,7 +122,8 @@ namespace TwainDotNet
         public bool BeginScanProcess(bool isUI)
         {
             _break = false;
-            Control.FromHandle(_messageHook.WindowHandle).BeginInvoke(new Action(Scan));
+            _window = Control.FromHandle(_messageHook.WindowHandle);
+            _window.BeginInvoke(new Action(() => Scan(DeviceFiles(), 0, 0)));
             return true;
         }
 
@@ -132,26 +135,33 @@ namespace TwainDotNet
             _break = true;
         }
 
-        private void Scan()
+        private string[] DeviceFiles()
         {
-            var page = 0;
-            do
+            return Directory.GetFiles(_devicePath).OrderBy(f => f, StringComparer.Ordinal).ToArray();
+        }
+
+        /// <summary>
+        /// Передаёт файл files[index] как страницу page, а следующий ставит в очередь окна за тем, что
+        /// поставили туда обработчики этой страницы: так устройство отдаёт страницы в темпе сканера, очередь
+        /// не растёт, и Mono не меняет порядок многих вызовов BeginInvoke, ждущих в ней разом.
+        /// </summary>
+        private void Scan(string[] files, int index, int page)
+        {
+            if (!_break && index < files.Length)
             {
-                foreach (var file in Directory.GetFiles(_devicePath).OrderBy(f => f, StringComparer.Ordinal))
+                OnBeforeTransferEvent?.Invoke(page);
+                if (!_break)
                 {
-                    if (_break)
-                    {
-                        break;
-                    }
-                    OnBeforeTransferEvent?.Invoke(page);
-                    if (_break)
-                    {
-                        break;
-                    }
-                    OnPostTransferEvent?.Invoke(File.ReadAllBytes(file), null, page);
-                    page++;
+                    OnPostTransferEvent?.Invoke(File.ReadAllBytes(files[index]), null, page);
+                    _window.BeginInvoke(new Action(() => Scan(files, index + 1, page + 1)));
+                    return;
                 }
-            } while (!_break && SupportScanRepeater && CallBackRepeaterMessage());
+            }
+            if (!_break && SupportScanRepeater && CallBackRepeaterMessage())
+            {
+                _window.BeginInvoke(new Action(() => Scan(DeviceFiles(), 0, page)));
+                return;
+            }
             OnPostAllTransfersEvent?.Invoke(null);
         }
 

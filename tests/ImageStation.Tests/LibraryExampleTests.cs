@@ -16,7 +16,7 @@ namespace ImageStation.Tests
         {
             var root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             var device = Directory.CreateDirectory(Path.Combine(root, "Test-Scanner")).FullName;
-            for (var i = 0; i < 2; i++)
+            for (var i = 0; i < 6; i++)
             {
                 using (var bitmap = new Bitmap(200, 150))
                 {
@@ -39,11 +39,12 @@ namespace ImageStation.Tests
                 Assert.Equal(0, process.ExitCode);
             }
 
-            Assert.Equal(new[] { "Scanner: Test-Scanner", "BeforeTransfer: 0", "BeforeTransfer: 1", "PostAllTransfers: 2 page(s)" },
-                lines.Where(l => l.StartsWith("Scanner") || l.StartsWith("BeforeTransfer") || l.StartsWith("PostAll")));
+            // События в порядке страниц (шесть страниц: Mono меняет порядок, когда в очереди окна много вызовов)
+            Assert.Equal(new[] { "Scanner: Test-Scanner" }.Concat(Enumerable.Range(0, 6).SelectMany(i => new[] { "BeforeTransfer: " + i, "PostTransfer: " + i }))
+                .Concat(new[] { "PostAllTransfers: 6 page(s)" }),
+                lines.Where(l => l.StartsWith("Scanner") || l.Contains("Transfer")).Select(l => l.StartsWith("PostTransfer") ? l.Substring(0, l.LastIndexOf(' ')) : l));
             var files = lines.Where(l => l.StartsWith("PostTransfer: ")).Select(l => l.Split(' ')).ToArray();
-            Assert.Equal(new[] { "0", "1" }, files.Select(f => f[1]));
-            for (var i = 0; i < 2; i++)
+            for (var i = 0; i < 6; i++)
             {
                 Assert.Equal(File.ReadAllBytes(Path.Combine(device, "page" + i + ".png")), File.ReadAllBytes(files[i][2]));
                 Assert.Contains("Thumbnail: " + files[i][2] + " 100x75", lines);
