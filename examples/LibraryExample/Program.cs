@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Printing;
@@ -32,9 +33,21 @@ namespace LibraryExample
                 case "print":
                     dynamic printer = CreateObject("CoreEngine.Com.Printer");
                     var manager = new ImageObjectManager();
-                    manager.ImageCollection.AddRange(args.Skip(1).Select(file => new ImageObject(file)));
-                    printer.Print(manager);
-                    Console.WriteLine("Printed " + manager.ImageCollection.Count + " page(s) on " + new PrinterSettings().PrinterName);
+                    // Многостраничные TIFF и PDF добавляются по страницам, как в ленте программы.
+                    foreach (var document in args.Skip(1).Select(file => new ImageObject(file)))
+                    {
+                        manager.ImageCollection.AddRange(document.IsImage() ? new List<ImageObject> { document } : document.GetInnerPages(true));
+                    }
+                    try
+                    {
+                        printer.Print(manager);
+                        Console.WriteLine("Printed " + manager.ImageCollection.Count + " page(s) on " + new PrinterSettings().PrinterName);
+                    }
+                    catch (Exception ex)
+                    {
+                        // Ограничение демо-режима: первые страницы напечатаны, сообщение показывается, как в программе.
+                        Console.WriteLine(ex.Message);
+                    }
                     return 0;
                 case "label":
                     Label(args[1]);
@@ -183,7 +196,16 @@ namespace LibraryExample
                     foreach (var image in manager.ImageCollection)
                     {
                         var valid = image.ValidateImage(150, false);
-                        image.PrepareToRecognotion();
+                        try
+                        {
+                            image.PrepareToRecognotion();
+                        }
+                        catch (Exception ex)
+                        {
+                            // Пустая страница ("IsBlank") не распознаётся.
+                            Console.WriteLine("Recognition: " + image.GetFileName() + " " + ex.Message);
+                            continue;
+                        }
                         int width = 1000, height = 1000;
                         var base64 = image.ResizeImageToBase64String(ref width, ref height);
                         Console.WriteLine("Recognition: " + image.GetFileName() + " valid=" + valid + " " + width + "x" + height + " base64 " + base64.Length);
