@@ -465,6 +465,7 @@ namespace ImageControls.WinForms
 
                 string newTempFilePath = (imgObj != null) ? imgObj.CreateAndGetTempFileName(false) : string.Empty;
                 this.pictureBoxPreview.ImageLocation = newTempFilePath;
+                if (imgObj == null) this.pictureBoxPreview.Image = null; // Mono's PictureBox keeps a picture it loaded in the background
                 this.pictureBoxPreview.TempFileName = newTempFilePath;
                 this.pictureBoxPreview.CurrentImageObject = imgObj;
 

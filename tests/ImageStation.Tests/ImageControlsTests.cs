@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -131,12 +132,38 @@ namespace ImageStation.Tests
             Assert.Equal("", Shown());
         }
 
+        /// <summary>
+        /// Перетаскивает мышью (xdotool) первую миниатюру ленты вниз, за последнюю.
+        /// </summary>
+        private void DragFirstThumbnailToTheEnd()
+        {
+            var from = _strip.PointToScreen(new Point(10, 10));
+            var to = _strip.PointToScreen(new Point(10, _strip.Height - 10));
+            using (var xdotool = Process.Start("xdotool", string.Format("mousemove {0} {1} sleep 0.3 mousedown 1 sleep 0.3 mousemove {0} {2} sleep 0.3 mousemove {3} {4} sleep 0.3 mouseup 1 sleep 0.5",
+                from.X, from.Y, from.Y + 20, to.X, to.Y)))
+            {
+                while (!xdotool.HasExited)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(10);
+                }
+            }
+            Application.DoEvents();
+        }
+
         [Fact]
-        public void MovingForwardMovesTheThumbnailWithTheImage()
+        public void MovingForwardOrDraggingMovesTheThumbnailWithTheImage()
         {
             Load(Jpeg(), Tiff());
             Assert.True(_manager.MoveForwardCurrentDocument());
             Assert.Equal("b.tif0 a.jpg b.tif1 b.tif2", Shown());
+
+            DragFirstThumbnailToTheEnd();
+            Assert.Equal("a.jpg b.tif1 b.tif2 b.tif0", Shown());
+            DragFirstThumbnailToTheEnd();
+            Assert.Equal("b.tif1 b.tif2 b.tif0 a.jpg", Shown());
+            DragFirstThumbnailToTheEnd();
+            Assert.Equal("b.tif2 b.tif0 a.jpg b.tif1", Shown());
         }
 
         [Fact]

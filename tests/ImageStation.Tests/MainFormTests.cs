@@ -196,6 +196,7 @@ namespace ImageStation.Tests
             Click("_btnDeleteAll");
             Assert.Empty(_form._miniPreView.Items);
             Assert.Empty(_form._imageManager.ImageCollection);
+            Assert.Null(_form._preView.PictureBox.Image);
         }
 
         [Fact]
