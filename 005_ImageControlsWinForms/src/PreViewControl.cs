@@ -465,7 +465,8 @@ namespace ImageControls.WinForms
 
                 string newTempFilePath = (imgObj != null) ? imgObj.CreateAndGetTempFileName(false) : string.Empty;
                 this.pictureBoxPreview.ImageLocation = newTempFilePath;
-                if (imgObj == null) this.pictureBoxPreview.Image = null; // Mono's PictureBox keeps a picture it loaded in the background
+                // Mono's PictureBox keeps a picture it loaded in the background when the location is cleared.
+                if (imgObj == null) this.pictureBoxPreview.Image = null;
                 this.pictureBoxPreview.TempFileName = newTempFilePath;
                 this.pictureBoxPreview.CurrentImageObject = imgObj;
 

@@ -19,8 +19,9 @@ namespace ExportTools.PdfHelper
         }
 
         /// <summary>
-        /// Изображение для PDFsharp (сборка Core читает JPEG, но не всякий PNG: 1-битные и с палитрой нет): JPEG
-        /// как есть, прочие форматы (PNG, TIFF, GIF, изображения в памяти) через PNG от System.Drawing.
+        /// Изображение для PDFsharp (сборка Core читает JPEG, но не всякий PNG: 1-битные и с палитрой
+        /// нет): JPEG как есть, прочие форматы (PNG, TIFF, GIF, изображения в памяти) через PNG от
+        /// System.Drawing.
         /// </summary>
         internal static XImage ToXImage(Image image, byte[] data)
         {
