@@ -158,15 +158,16 @@ namespace ImageProcessing
         }
 
         /// <summary>
-        /// Works only on 24 or 32 bit RGB, which the constructor's conversion normally ensures;
-        /// other formats give an empty list.
+        /// Works only on 24 or 32 bit RGB (with or without alpha), which the constructor's
+        /// conversion normally ensures; other formats give an empty list.
         /// </summary>
         private List<Symbol> DecodeFromBinaryImage()
         {
             var symbols = new List<Symbol>();
 
             if (Bitmap.PixelFormat == PixelFormat.Format24bppRgb ||
-                Bitmap.PixelFormat == PixelFormat.Format32bppRgb)
+                Bitmap.PixelFormat == PixelFormat.Format32bppRgb ||
+                Bitmap.PixelFormat == PixelFormat.Format32bppArgb)
             {
                 // A copy is binarized so the Bitmap field stays unchanged for the rotation step
                 // that may follow.

@@ -13,22 +13,16 @@ namespace ImageProcessing
     {
         public static Image LoadBitmap(string file_name)
         {
-            using (StreamReader sr = new StreamReader(file_name))
-            {
-                // The image is decoded while the stream is still open, because the stream is
-                // closed as soon as the using block ends.
-                return Image.FromStream(sr.BaseStream, true, false);
-            }
+            // The image keeps reading its stream for its whole life, so it gets the file's bytes in
+            // a MemoryStream of its own, and the file itself stays unlocked.
+            return Image.FromStream(new MemoryStream(File.ReadAllBytes(file_name)), true, false);
         }
 
         public static Image LoadBitmap(byte[] data)
         {
-            using (MemoryStream ms = new MemoryStream(data))
-            {
-                // The MemoryStream is closed once this returns, but GDI+ can still need the stream
-                // for the life of the Image.
-                return Image.FromStream(ms, true, false);
-            }
+            // The MemoryStream is left open, because GDI+ can still need the stream for the life
+            // of the Image.
+            return Image.FromStream(new MemoryStream(data), true, false);
         }
 
         /// <summary>
@@ -98,6 +92,8 @@ namespace ImageProcessing
             }
             catch (IOException)
             {
+                // A locked file or a full disk goes to the caller, which must not take it as saved.
+                throw;
             }
             catch (Exception)
             {
@@ -123,7 +119,17 @@ namespace ImageProcessing
             // The Image and the stream are both closed on each path that returns, before the
             // thumbnail bytes are used.
             FileStream FS = File.OpenRead(path);
-            Image img = Image.FromStream(FS, false, false);
+            Image img;
+            try
+            {
+                img = Image.FromStream(FS, false, false);
+            }
+            catch
+            {
+                // A file that is no image is closed before the error goes on.
+                FS.Close();
+                throw;
+            }
 
             bool thumbnailPresent = false;
             for (int i = 0; i < img.PropertyIdList.Length; i++)
@@ -214,9 +220,9 @@ namespace ImageProcessing
 
             // Определяем это прозрачный цвет или нет, для правильного формата output картинки
             PixelFormat pf;
-            // A transparent background needs an alpha channel, so 32bppArgb is used; otherwise the
-            // source format is kept.
-            if (bkColor == Color.Transparent)
+            // A transparent background needs an alpha channel, and Graphics cannot draw on an
+            // indexed format, so 32bppArgb is used for both; otherwise the source format is kept.
+            if (bkColor == Color.Transparent || (bmp.PixelFormat & PixelFormat.Indexed) != 0)
             {
                 pf = PixelFormat.Format32bppArgb;
             }
@@ -237,6 +243,8 @@ namespace ImageProcessing
 
             // Вычисляем габаритный прямоугольник output рисунка
             RectangleF rct = path.GetBounds(mtrx);
+            path.Dispose();
+            mtrx.Dispose();
 
             // Создайм выходной контейнер – картинку, размера output рисунка
             Bitmap tmp = new Bitmap(Convert.ToInt32(rct.Width), Convert.ToInt32(rct.Height), pf);

@@ -10,8 +10,8 @@ namespace ImageProcessing
         /// <summary>
         /// These three fields are shared by every method. Invert, IsBlankImage, ColorFilter,
         /// RotateFlipByY and Rotate180 overwrite pxf and pixelSize with the format of the bitmap
-        /// they were given. ToGrayBitmap, Binarization and HammaProcessing then lock with whatever
-        /// values the last such call left behind.
+        /// they were given. ToGrayBitmap, Binarization, HammaProcessing, MedianFilter and
+        /// CalcBrightness lock as 24bppRgb with local values, whatever an earlier call left here.
         /// </summary>
         private System.Drawing.Imaging.PixelFormat pxf = PixelFormat.Format24bppRgb;
         private int pixelSize = 3;
@@ -39,6 +39,8 @@ namespace ImageProcessing
             }
 
             Rectangle rect = new Rectangle(0, 0, bmp.Width, bmp.Height);
+            PixelFormat pxf = PixelFormat.Format24bppRgb;
+            int pixelSize = 3;
             System.Drawing.Imaging.BitmapData bitmapData = bmp.LockBits(rect, ImageLockMode.ReadWrite, pxf);
             
 
@@ -100,6 +102,8 @@ namespace ImageProcessing
                 return;
             }
             Rectangle rect = new Rectangle(0, 0, bmp.Width, bmp.Height);
+            PixelFormat pxf = PixelFormat.Format24bppRgb;
+            int pixelSize = 3;
             System.Drawing.Imaging.BitmapData bitmapData = bmp.LockBits(rect,ImageLockMode.ReadWrite, pxf);
 
             if (before != null)
@@ -174,13 +178,13 @@ namespace ImageProcessing
 
                             // The 1bpp case flips every byte of the locked buffer, including the
                             // padding bytes at the end of each row. progress is called once per
-                            // byte here, not once per row.
+                            // row, after its last byte.
                             for (int y = 0; y < bitmapData.Height * bitmapData.Stride; y++)
                             {
                                 *(pFirstPixel + y) = (byte)~*(pFirstPixel + y);
-                                if (progress != null)
+                                if (progress != null && (y + 1) % bitmapData.Stride == 0)
                                 {
-                                    progress(y);
+                                    progress(y / bitmapData.Stride);
                                 }
                             }
                             break;
@@ -461,8 +465,9 @@ namespace ImageProcessing
         public unsafe void HammaProcessing(Bitmap bmp, double c, double hamma, Action<int> before = null, Action<int> progress = null, Action after = null)
         {
             Rectangle rect = new Rectangle(0, 0, bmp.Width, bmp.Height);
-            // This uses the shared pxf and pixelSize, so the layout it assumes depends on earlier
-            // calls on this instance.
+            // Locks as 24bppRgb, whatever format earlier calls on this instance left in the fields.
+            PixelFormat pxf = PixelFormat.Format24bppRgb;
+            int pixelSize = 3;
             System.Drawing.Imaging.BitmapData bitmapData = bmp.LockBits(rect, ImageLockMode.ReadWrite, pxf);
 
             if (before != null)
@@ -553,6 +558,7 @@ namespace ImageProcessing
             byte[] bArray = new byte[size];
 
             PixelFormat pxf = PixelFormat.Format24bppRgb;
+            int pixelSize = 3;
 
             Rectangle rect = new Rectangle(x - 1, y - 1, 2 * rad + 1, 2 * rad + 1);
             // Only the window is locked. Its row 0 starts at the window's top-left pixel, not at
@@ -679,10 +685,10 @@ namespace ImageProcessing
         {
             int[,] result = new int[3, 256];
             PixelFormat pxf = PixelFormat.Format24bppRgb;
+            int pixelSize = 3;
             Rectangle rect = new Rectangle(0, 0, bitmap.Width, bitmap.Height);
-            // The lock always requests 24bpp, so GDI+ converts other formats and all channels can
-            // be read at 3-byte steps. Any pixelSize other than 3 left behind by an earlier call
-            // would misread that layout.
+            // The lock always requests 24bpp, so GDI+ converts other formats and all channels are
+            // read at 3-byte steps, whatever pixelSize an earlier call left in the field.
             System.Drawing.Imaging.BitmapData bitmapData = bitmap.LockBits(rect,ImageLockMode.ReadWrite, pxf);
 
             IntPtr Scan0 = bitmapData.Scan0;

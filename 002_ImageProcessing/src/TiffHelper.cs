@@ -183,6 +183,7 @@ namespace ImageProcessing
                     var bitmap = (Bitmap)img.GetThumbnailImage(width, height, null, IntPtr.Zero);
                     bitmap.SetResolution(dpi, dpi);
                     bitmap.Save(mstream, ImageFormat.Jpeg);
+                    bitmap.Dispose();
                     image = Image.FromStream(mstream);
                     imageList.Add(image);
                     frame++;
@@ -195,7 +196,8 @@ namespace ImageProcessing
             }
             finally
             {
-                if (mstream != null)
+                // A returned image keeps its stream open, as it needs the stream for its life.
+                if (mstream != null && image == null)
                     mstream.Close();
             }
             return imageList;
@@ -218,6 +220,7 @@ namespace ImageProcessing
                 var bitmap = (Bitmap)img.GetThumbnailImage(width, height, null, IntPtr.Zero);
                 bitmap.SetResolution(dpi, dpi);
                 bitmap.Save(mstream, ImageFormat.Jpeg);
+                bitmap.Dispose();
                 image = Image.FromStream(mstream);
                 return image;
             }
@@ -228,7 +231,8 @@ namespace ImageProcessing
             }
             finally
             {
-                if (mstream != null)
+                // A returned image keeps its stream open, as it needs the stream for its life.
+                if (mstream != null && image == null)
                     mstream.Close();
             }
         }
@@ -263,7 +267,8 @@ namespace ImageProcessing
             }
             finally
             {
-                if (mstream != null)
+                // A returned image keeps its stream open, as it needs the stream for its life.
+                if (mstream != null && image == null)
                     mstream.Close();
             }
             return imageList;
@@ -289,7 +294,8 @@ namespace ImageProcessing
             }
             finally
             {
-                if (mstream != null)
+                // A returned image keeps its stream open, as it needs the stream for its life.
+                if (mstream != null && image == null)
                     mstream.Close();
             }
         }
@@ -350,7 +356,7 @@ namespace ImageProcessing
                 if (frame == 0)
                 {
                     // This first bitmap is the target of every SaveAdd call, so it has to stay
-                    // undisposed until the Flush below.
+                    // undisposed until the Flush below, which disposes it.
                     pages = (Bitmap)Image.FromFile(file);
                     pages.Save(outFile, info, encoderParams);
                 }
@@ -368,6 +374,7 @@ namespace ImageProcessing
                 {
                     encoderParams.Param[0] = new EncoderParameter(enc, (long)EncoderValue.Flush);
                     if (pages != null) pages.SaveAdd(encoderParams);
+                    if (pages != null) pages.Dispose();
                 }
                 frame++;
             }
@@ -413,6 +420,7 @@ namespace ImageProcessing
                 {
                     encoderParams.Param[0] = new EncoderParameter(enc, (long)EncoderValue.Flush);
                     if (pages != null) pages.SaveAdd(encoderParams);
+                    if (pages != null) pages.Dispose();
                 }
                 frame++;
             }

@@ -100,6 +100,31 @@ namespace ImageStation.Tests
         }
 
         [Fact]
+        public void BarcodeSearch_FaintCodeOnArgbBitmap_IsFoundInBlackAndWhite()
+        {
+            // Штрихи 134 на фоне 136: после бинаризации 135..255 - черный на белом
+            using (Bitmap drawn = DrawCode39("A12", PixelFormat.Format24bppRgb))
+            using (var bitmap = new Bitmap(drawn.Width, drawn.Height, PixelFormat.Format32bppArgb))
+            {
+                for (int x = 0; x < bitmap.Width; x++)
+                {
+                    for (int y = 0; y < bitmap.Height; y++)
+                    {
+                        int level = drawn.GetPixel(x, y).R == 0 ? 134 : 136;
+                        bitmap.SetPixel(x, y, Color.FromArgb(level, level, level));
+                    }
+                }
+
+                using (var detector = new BarcodeDetector(bitmap))
+                {
+                    Assert.Empty(detector.DecodeAll());
+                    detector.TryFindInBinaryImageIfNotFound = true;
+                    Assert.Equal(new[] { "A12" }, detector.DecodeAll());
+                }
+            }
+        }
+
+        [Fact]
         public void BarcodeSearch_PageWithoutBarcode_GivesNone()
         {
             using (Bitmap bitmap = Page(100, Rectangle.Empty))
@@ -139,6 +164,65 @@ namespace ImageStation.Tests
                 Assert.Equal(Color.FromArgb(255, 255, 255), bitmap.GetPixel(0, 0));
                 Assert.Equal(Color.FromArgb(0, 0, 0), bitmap.GetPixel(1, 0));
             }
+        }
+
+        [Fact]
+        public void Filters_DoNotDependOnEarlierCallsOfTheSameProcessor()
+        {
+            var processor = new Processor();
+
+            // Инверсия 8-битной палитровой картинки оставляет в процессоре ее формат
+            using (var indexed = new Bitmap(4, 4, PixelFormat.Format8bppIndexed))
+                processor.Invert(indexed);
+            using (Bitmap bitmap = Pixels(Color.FromArgb(200, 100, 50), Color.FromArgb(200, 200, 200)))
+            {
+                processor.ToGrayBitmap(bitmap);
+                processor.Binarization(bitmap, 130, 255);
+                Assert.Equal(Color.FromArgb(0, 0, 0), bitmap.GetPixel(0, 0));
+                Assert.Equal(Color.FromArgb(255, 255, 255), bitmap.GetPixel(1, 0));
+            }
+
+            using (Bitmap bitmap = Pixels(Color.FromArgb(100, 49, 0)))
+            {
+                processor.HammaProcessing(bitmap, 16, 0.5);
+                Assert.Equal(Color.FromArgb(160, 112, 0), bitmap.GetPixel(0, 0));
+            }
+
+            // После 32-битной картинки гистограмма 24-битной считается по 3 байта на точку
+            using (var argb = new Bitmap(4, 4, PixelFormat.Format32bppArgb))
+                processor.Invert(argb);
+            using (Bitmap bitmap = Pixels(Color.FromArgb(10, 20, 30), Color.FromArgb(10, 20, 30), Color.FromArgb(10, 20, 30)))
+            {
+                int[,] brightness = processor.CalcBrightness(bitmap);
+                Assert.Equal(new[] { 3, 3, 3 }, new[] { brightness[0, 10], brightness[1, 20], brightness[2, 30] });
+            }
+
+            using (Bitmap bitmap = Page(3, new Rectangle(1, 1, 1, 1)))
+            {
+                processor.MedianFilter(bitmap);
+                Assert.Equal(Color.FromArgb(255, 255, 255), bitmap.GetPixel(1, 1));
+            }
+        }
+
+        [Fact]
+        public void Invert_OneBitPage_ReportsOneStepPerRow()
+        {
+            using (var bitmap = new Bitmap(100, 10, PixelFormat.Format1bppIndexed))
+            {
+                int max = 0;
+                var steps = new List<int>();
+                new Processor().Invert(bitmap, m => max = m, steps.Add);
+                Assert.Equal(10, max);
+                Assert.Equal(Enumerable.Range(0, 10), steps);
+            }
+        }
+
+        [Fact]
+        public void RotateImg_PaletteImage_TurnsOnOpaqueBackground()
+        {
+            using (var gif = new Bitmap(20, 10, PixelFormat.Format8bppIndexed))
+            using (Bitmap turned = ImageHelper.RotateImg(gif, 90, Color.White))
+                Assert.Equal(new Size(10, 20), turned.Size);
         }
 
         [Fact]
