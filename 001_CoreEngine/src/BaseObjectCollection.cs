@@ -68,17 +68,19 @@ namespace CoreEngine
         protected override void OnSetComplete(int index, object oldValue, object newValue)
         {
             // Compares references, so writing the same instance back changes no Parent and raises
-            // nothing.
+            // nothing. An old item that still stands at another index, as in Insert and Swap,
+            // keeps its Parent.
             if (oldValue != newValue)
             {
                 T oldItem = (T)oldValue;
                 T newItem = (T)newValue;
 
-                oldItem.Parent = null;
+                if (!_list.Contains(oldItem))
+                    oldItem.Parent = null;
 
                 newItem.Parent = this;
 
-                OnListChanged(new ListChangedEventArgs(ListChangedType.ItemAdded,index));
+                OnListChanged(new ListChangedEventArgs(ListChangedType.ItemChanged,index));
             }
         }
 
@@ -188,6 +190,8 @@ namespace CoreEngine
 
         public bool Remove(T item)
         {
+            if (!Contains(item))
+                return false;
             this.List.Remove(item);
             return true;
         }

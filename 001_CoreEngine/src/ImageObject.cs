@@ -297,7 +297,11 @@ namespace CoreEngine
                             Console.WriteLine(ex.Message);
                         }
                     }
-                    _data = File.ReadAllBytes(_tempFileName[(int)PageIndex]);
+                    // A page that failed to read has no temp entry, and the next source is tried.
+                    if (_tempFileName.ContainsKey((int)PageIndex))
+                    {
+                        _data = File.ReadAllBytes(_tempFileName[(int)PageIndex]);
+                    }
                 }
             }
             if (_data == null && !string.IsNullOrEmpty(FilePath) && IsImage())
@@ -363,6 +367,7 @@ namespace CoreEngine
                 var isConvert = ImageHelper.ToJpegFormat(img, out bitmapFromImg, out memoryStream, false) && bitmapFromImg != null;
                 if (isConvert)
                 {
+                    img.Dispose();
                     img = bitmapFromImg;
                 }
 
@@ -674,15 +679,16 @@ namespace CoreEngine
 
                 if (_data == null && IsPdf() && !string.IsNullOrEmpty(FilePath))
                 {
-                    // The cast needs PageIndex set. The file is rendered once per page at the size
-                    // current then, and later size changes reuse it until ResetThumbnail deletes
-                    // it.
-                    if (!_tempThumbnailFileName.ContainsKey((int)PageIndex))
+                    // A whole PDF, with no PageIndex, shows its first page. The file is rendered
+                    // once per page at the size current then, and later size changes reuse it
+                    // until ResetThumbnail deletes it.
+                    var pageIndex = PageIndex ?? 1;
+                    if (!_tempThumbnailFileName.ContainsKey(pageIndex))
                     {
-                        _tempThumbnailFileName.Add((int)PageIndex, 
-                            PDF2ImageHelper.GetThumbnailTempFile(FilePath, thumbnailWidth, trumbnailHeight, 100, (int)PageIndex));
+                        _tempThumbnailFileName.Add(pageIndex, 
+                            PDF2ImageHelper.GetThumbnailTempFile(FilePath, thumbnailWidth, trumbnailHeight, 100, pageIndex));
                     }
-                    _thumbnailImage = Image.FromFile(_tempThumbnailFileName[(int)PageIndex]);
+                    _thumbnailImage = Image.FromFile(_tempThumbnailFileName[pageIndex]);
                 }
                 else if (_data == null && IsMultiTiff() && !string.IsNullOrEmpty(FilePath))
                 {
@@ -708,6 +714,9 @@ namespace CoreEngine
                 
                         // The abort callback always returns false.
                         _thumbnailImage = imgForThumbnail.GetThumbnailImage(newDimension.Width, newDimension.Height, () => false, IntPtr.Zero);
+                        // A picture loaded for this thumbnail is released; the cached Image stays.
+                        if (imgForThumbnail != _image)
+                            imgForThumbnail.Dispose();
                     }
                 }
             }
@@ -802,7 +811,8 @@ namespace CoreEngine
             Func<string, Image> getTempImage =
                 filePath =>
                 {
-                    var img = Image.FromFile(filePath);
+                    // Read from the file's bytes, so the file stays free for the edit to be saved.
+                    var img = ImageHelper.LoadBitmap(filePath);
                     return img;
                 };
 
@@ -849,6 +859,7 @@ namespace CoreEngine
 
                 img.RotateFlip(RotateFlipType.Rotate90FlipNone);
                 ReSaveTempOrOriginalImage(img);
+                img.Dispose();
             }
             catch (Exception ex)
             {
@@ -868,6 +879,7 @@ namespace CoreEngine
 
                 img.RotateFlip(RotateFlipType.Rotate270FlipNone);
                 ReSaveTempOrOriginalImage(img);
+                img.Dispose();
             }
             catch (Exception ex)
             {
@@ -887,6 +899,7 @@ namespace CoreEngine
 
                 img.RotateFlip(RotateFlipType.Rotate180FlipNone);
                 ReSaveTempOrOriginalImage(img);
+                img.Dispose();
             }
             catch (Exception ex)
             {
@@ -1005,6 +1018,7 @@ namespace CoreEngine
 
                 if (isBlank)
                 {
+                    img.Dispose();
                     throw new Exception("IsBlank");
                 }
             }
@@ -1031,6 +1045,7 @@ namespace CoreEngine
                     ReSaveTempOrOriginalImage(img);
                 }
             }
+            img.Dispose();
         }
 
         public override string ToString()
@@ -1097,10 +1112,15 @@ namespace CoreEngine
                 return;
             }
             _data = null;
+            if (_image != null)
+                _image.Dispose();
             _image = null;
             _fileTypeDescriptor = null;
             if (resetThumbnailData)
             {
+                // Released, so a thumbnail loaded from a temp file leaves that file free.
+                if (_thumbnailImage != null)
+                    _thumbnailImage.Dispose();
                 _thumbnailImage = null;
             }
         }
@@ -1186,10 +1206,8 @@ namespace CoreEngine
             Bitmap img = null;
             try
             {
-                using (var sr = new StreamReader(tempFileName))
-                {
-                    img = Image.FromStream(sr.BaseStream) as Bitmap;
-                }
+                // The bitmap keeps the file's bytes while it is processed and saved.
+                img = ImageHelper.LoadBitmap(tempFileName) as Bitmap;
 
                 var processor = new Processor();
                 processor.ToGrayBitmap(img);
@@ -1222,10 +1240,8 @@ namespace CoreEngine
             Bitmap img = null;
             try
             {
-                using (var sr = new StreamReader(tempFileName))
-                {
-                    img = Image.FromStream(sr.BaseStream) as Bitmap;
-                }
+                // The bitmap keeps the file's bytes while it is processed and saved.
+                img = ImageHelper.LoadBitmap(tempFileName) as Bitmap;
 
                 var processor = new Processor();
                 processor.ToGrayBitmap(img);
@@ -1266,10 +1282,8 @@ namespace CoreEngine
             Bitmap img = null;
             try
             {
-                using (var sr = new StreamReader(tempFileName))
-                {
-                    img = Image.FromStream(sr.BaseStream) as Bitmap;
-                }
+                // The bitmap keeps the file's bytes while it is processed and saved.
+                img = ImageHelper.LoadBitmap(tempFileName) as Bitmap;
                 var pagesDir = PDF2ImageHelper.GetTempImagesPath();
                 var fileName = GetFileWithOutExtension();
                 var outputFile1 = Path.Combine(pagesDir, fileName + "_1.jpeg");

@@ -250,10 +250,11 @@ namespace CoreEngine
                                 continue;
                         }
 
-                        // Only the first accepted file of the batch becomes Current.
+                        // Only the first accepted file of the batch becomes Current; for a PDF or
+                        // TIFF, its first page, as the pages are what the collection holds.
                         if (lastIo == null)
                         {
-                            lastIo = io;
+                            lastIo = io.IsImage() ? io : io.GetInnerPages(true).FirstOrDefault();
                             ImageCollection.Current = lastIo;
                         }
                     }
@@ -316,7 +317,8 @@ namespace CoreEngine
                 ImageCollection.Insert(index, img);
             Action action = () =>
             {
-                MiniPreViewCtrl.AddItem(img, index);
+                if (MiniPreViewCtrl != null)
+                    MiniPreViewCtrl.AddItem(img, index);
                 // true always scrolls and false never does. null scrolls only while
                 // _addFromScanner is set.
                 if (ScrollOnAddedItem == true || (ScrollOnAddedItem == null && _addFromScanner))
@@ -337,7 +339,8 @@ namespace CoreEngine
             Action action = () =>
             {
                 ImageCollection.Remove(img);
-                MiniPreViewCtrl.RemoveItems(new[] { img });
+                if (MiniPreViewCtrl != null)
+                    MiniPreViewCtrl.RemoveItems(new[] { img });
             };
             var f = OwnerControl ?? (OwnerPtr == null ? null : Control.FromHandle(OwnerPtr.Value));
             if (f != null && f.InvokeRequired && f.IsHandleCreated && !f.IsDisposed && !f.Disposing && f.Visible)

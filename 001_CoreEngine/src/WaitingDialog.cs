@@ -587,8 +587,9 @@ namespace CoreEngine
                     _cancelButton.Enabled = false;
                     _paused = true;
                     // DoEvents keeps processing the worker's Invoke calls, one of which shows the
-                    // question and sets _cancelEvent.
-                    while (!_cancelEvent)
+                    // question and sets _cancelEvent. In same-thread mode the task itself is
+                    // below this call and shows the question once this returns, so nothing waits.
+                    while (UseNewThread && !_cancelEvent)
                     {
                         Application.DoEvents();
                         Thread.Sleep(50);

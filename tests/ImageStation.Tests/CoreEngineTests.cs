@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using CoreEngine;
 using CoreEngine.ImageControls;
@@ -85,6 +86,8 @@ namespace ImageStation.Tests
             var pictures = Pictures(3);
             ImageSaveHelper.SaveToTiff(3, tiff, i => (Bitmap)pictures[i].Image);
             Assert.Equal(new[] { 10, 20, 30 }, new ImageObject(tiff).GetInnerPages(true).Select(p => p.Image.Width));
+            // Страницы 5 в файле нет: данных тоже нет, без исключения
+            Assert.Null(new ImageObject(tiff) { PageIndex = 5 }.Data);
 
             // 72 и 144 пункта при 150 dpi (настройки программы в других тестах меняют это разрешение)
             ImageObject.DefaultPdfDpi = 150;
@@ -113,6 +116,40 @@ namespace ImageStation.Tests
             public ImageObjectManager ImageManager { get; set; }
             public void ReloadCurrentImage() { }
             public bool ShowWaitingImage { get; set; }
+        }
+
+        [Fact]
+        public void AddingWithoutStripRaisesEventsAndMakesFirstPageCurrent()
+        {
+            var manager = new ImageObjectManager();
+            var added = new List<ImageObject>();
+            manager.OnImageAddEvent += added.Add;
+            manager.AddImages(new[] { Pdf(new Size(72, 72), new Size(72, 72)), Picture(10, 10).FilePath }, false);
+
+            // Заглушка ожидания тоже добавляется, а затем убирается
+            Assert.Equal(3, manager.ImageCollection.Count);
+            Assert.Equal(manager.ImageCollection, added.Skip(1));
+            Assert.Same(manager.ImageCollection[0], manager.Current);
+        }
+
+        private class Item : BaseObject { }
+
+        private class Items : BaseObjectCollection<Item> { }
+
+        [Fact]
+        public void BaseCollectionKeepsParentsWhenItemsMove()
+        {
+            var all = Enumerable.Range(0, 4).Select(i => new Item()).ToArray();
+            var items = new Items();
+            items.AddRange(all.Take(3).ToArray());
+            var changes = new List<System.ComponentModel.ListChangedType>();
+            items.ListChanged += (s, e) => changes.Add(e.ListChangedType);
+
+            items.Insert(1, all[3]);
+            items.Swap(0, 3);
+            Assert.Equal(new[] { all[2], all[3], all[1], all[0] }, items);
+            Assert.All(all, item => Assert.Same(items, item.Parent));
+            Assert.Equal(new[] { "ItemAdded", "ItemChanged", "ItemChanged", "ItemMoved" }, changes.Select(c => c.ToString()));
         }
 
         [Fact]
@@ -168,8 +205,54 @@ namespace ImageStation.Tests
                     MainFormTests.WaitFor(() => files != null);
                 }));
                 Assert.False(WaitingHelper.IsWaiting);
+                Assert.Equal(new[] { 10, 20, 30 }, files.Select(file => Image.FromFile(file).Width));
+
+                // Второе сканирование сообщает только свои страницы
+                files = null;
+                MainFormTests.Answer(() =>
+                {
+                    scanner.Scan();
+                    MainFormTests.WaitFor(() => files != null);
+                });
             }
             Assert.Equal(new[] { 10, 20, 30 }, files.Select(file => Image.FromFile(file).Width));
+        }
+
+        /// <summary>
+        /// Окно ожидания в потоке задачи закрывают во время работы: вопрос об отмене задается при
+        /// следующем сообщении задачи (ответ - нет), и задача доходит до конца. Зависшее закрытие
+        /// через 20 с отпускает таймер.
+        /// </summary>
+        [Fact]
+        public void ClosingSameThreadWaitAsksAndGoesOn()
+        {
+            var flags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic;
+            int steps = 0;
+            bool hung = false;
+            var started = DateTime.Now;
+            using (var watchdog = new System.Windows.Forms.Timer { Interval = 500 })
+            {
+                watchdog.Tick += (s, e) =>
+                {
+                    var dialog = typeof(WaitingHelper).GetField("_waitingDlg", flags).GetValue(null);
+                    if (dialog != null && DateTime.Now - started > TimeSpan.FromSeconds(20))
+                    {
+                        hung = true;
+                        dialog.GetType().GetField("_cancelEvent", flags).SetValue(dialog, true);
+                    }
+                };
+                watchdog.Start();
+                var messages = MainFormTests.Answer(() => WaitingHelper.Wait(null, "test", -1, true, true, new RuningObjectReflection(new Action(() =>
+                {
+                    var dialog = (System.Windows.Forms.Form)typeof(WaitingHelper).GetField("_waitingDlg", flags).GetValue(null);
+                    dialog.BeginInvoke((Action)dialog.Close);
+                    for (; steps < 5; steps++)
+                        WaitingHelper.SetText("step " + steps);
+                })), false));
+                Assert.Single(messages);
+            }
+            Assert.False(hung);
+            Assert.Equal(5, steps);
         }
 
         [Fact]
@@ -214,9 +297,10 @@ namespace ImageStation.Tests
         }
 
         /// <summary>
-        /// Страницы PDF, который виртуальный принтер CUPS-PDF (принтер по умолчанию) пишет в ~/PDF.
+        /// Страницы PDF, которые виртуальный принтер CUPS-PDF (принтер по умолчанию) пишет в ~/PDF,
+        /// по одному на задание.
         /// </summary>
-        internal static int PrintedPages(Action print)
+        internal static int PrintedPages(Action print, int jobs = 1)
         {
             var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
             var before = Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
@@ -224,9 +308,9 @@ namespace ImageStation.Tests
             for (long size = -1, i = 0; i < 120; i++)
             {
                 Thread.Sleep(500);
-                var pdf = Directory.Exists(folder) ? Directory.GetFiles(folder).Except(before).SingleOrDefault() : null;
-                if (pdf != null && size == (size = new FileInfo(pdf).Length))
-                    return Pages(pdf);
+                var pdfs = Directory.Exists(folder) ? Directory.GetFiles(folder).Except(before).ToList() : new List<string>();
+                if (pdfs.Count == jobs && size == (size = pdfs.Sum(pdf => new FileInfo(pdf).Length)))
+                    return pdfs.Sum(Pages);
             }
             return 0;
         }
@@ -237,6 +321,11 @@ namespace ImageStation.Tests
             var manager = new ImageObjectManager();
             manager.ImageCollection.AddRange(Pictures(2));
             Assert.Equal(2, PrintedPages(() => new Printer().Print(manager)));
+
+            // Каждая копия - отдельное задание на одну копию
+            var printer = new Printer();
+            printer.Settings.Copies = 2;
+            Assert.Equal(4, PrintedPages(() => printer.Print(manager), 2));
 
             manager.ImageCollection.AddRange(Pictures(3));
             Exception demo = null;

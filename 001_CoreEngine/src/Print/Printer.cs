@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 using System.Security.Permissions;
 using System.Windows.Forms;
 using System.EnterpriseServices;
+using ImageProcessing;
 
 namespace CoreEngine.Print
 {
@@ -133,11 +134,15 @@ namespace CoreEngine.Print
                     isDemoRestriction = true;
                 }
             }
-            // Each copy prints the whole selection again as a separate job.
-            for (int i = 0; i < printDoc.PrinterSettings.Copies; i++)
+            // Each copy prints the whole selection again as a separate job, so each job asks the
+            // driver for one copy only.
+            short copies = printDoc.PrinterSettings.Copies;
+            printDoc.PrinterSettings.Copies = 1;
+            for (int i = 0; i < copies; i++)
             {
                 printDoc.Print();
             }
+            printDoc.PrinterSettings.Copies = copies;
             // The trial limit is reported only after printing, so the first three pages still come
             // out.
             if (isDemoRestriction)
@@ -184,10 +189,8 @@ namespace CoreEngine.Print
                 {
                     return null;
                 }
-                using (MemoryStream s = new MemoryStream(files[currentPage].Data))
-                {
-                    return Image.FromStream(s);
-                }
+                // The image keeps its stream open until it has been drawn.
+                return ImageHelper.LoadBitmap(files[currentPage].Data);
             }
             catch (Exception ex)
             {

@@ -482,6 +482,8 @@ namespace CoreEngine.Scan
         [AutoComplete]
         public void Scan()
         {
+            // The completion event reports the files of this scan only.
+            _curScanedFileNames.Clear();
             _wrapper.Show();
             bool useWrapper;
             if (_supportWrapperInWIA)
@@ -663,9 +665,11 @@ namespace CoreEngine.Scan
         [AutoComplete]
         public string SelectFolder()
         {
-            var dialog = new FolderBrowserDialog();
-            dialog.ShowDialog();
-            return dialog.SelectedPath;
+            using (var dialog = new FolderBrowserDialog())
+            {
+                dialog.ShowDialog();
+                return dialog.SelectedPath;
+            }
         }
 
         [AutoComplete]

@@ -55,6 +55,7 @@ namespace CoreEngine.Print.Barcode
                 g.SmoothingMode = SmoothingMode.HighQuality;
                 g.CompositingQuality = CompositingQuality.HighQuality;
 
+                areas.Clear();
                 DrawBaseBitmap(g, pictureWidth, baseBitmap.Height);
                 return baseBitmap;
             }
@@ -83,14 +84,14 @@ namespace CoreEngine.Print.Barcode
                     k = textFont.Size / 1.3f;
                 }
 
-                result = new Font(textFont.Name, k, GraphicsUnit.Inch);
+                result = new Font(textFont.Name, k, textFont.Style, GraphicsUnit.Inch);
             }
             return result;
         }
 
         public virtual void Dispose()
         {
-            baseBitmap.Dispose();
+            baseBitmap?.Dispose();
         }
 
         protected virtual Rectangle OffsetRectangle(Rectangle area)

@@ -40,29 +40,35 @@ namespace CoreEngine.Print.Barcode {
                     // Both numbers share barcodeNumberRect, the top third of areas[0]: the barcode
                     // number is right-aligned and the pallet number left-aligned. Font height is
                     // half the strip height in inches.
+                    var barcodeFont = new Font("times new roman", barcodeNumberRect.Height / (float) DPI / 2,
+                                               FontStyle.Bold, GraphicsUnit.Inch);
                     g.DrawString(
                         lBarcodeInfo.BarcodeNumber,
-                        new Font("times new roman", barcodeNumberRect.Height / (float) DPI / 2,
-                                 FontStyle.Bold, GraphicsUnit.Inch),
+                        barcodeFont,
                                  Brushes.Black,
                         OffsetRectangle(barcodeNumberRect),
                         new StringFormat() {Alignment = StringAlignment.Far});
+                    barcodeFont.Dispose();
+                    var palleteFont = new Font("times new roman", barcodeNumberRect.Height / (float) DPI / 2,
+                                               FontStyle.Bold, GraphicsUnit.Inch);
                     g.DrawString(
                         lBarcodeInfo.PalleteNumber,
-                        new Font("times new roman", barcodeNumberRect.Height / (float) DPI / 2,
-                                 FontStyle.Bold, GraphicsUnit.Inch),
+                        palleteFont,
                         Brushes.Black,
                         OffsetRectangle(barcodeNumberRect));
-                    var font = new Font("times new roman", (float) (areas[0].Height / (float) DPI / 2.2),
+                    palleteFont.Dispose();
+                    var baseFont = new Font("times new roman", (float) (areas[0].Height / (float) DPI / 2.2),
                                         FontStyle.Bold, GraphicsUnit.Inch);
 
-                    font = GetFont(g, lBarcodeInfo.Number, font, areas[0].Width);
+                    var font = GetFont(g, lBarcodeInfo.Number, baseFont, areas[0].Width);
 
                     g.DrawString(lBarcodeInfo.Number,
                                  font,
 
                                  Brushes.Black,
                                  OffsetRectangle(areas[0]), format);
+                    if (font != baseFont) font.Dispose();
+                    baseFont.Dispose();
                     g.DrawString(lBarcodeInfo.Date,
                                  extarnalFont,
 
@@ -88,17 +94,23 @@ namespace CoreEngine.Print.Barcode {
                         // pixels through DPI.
                         renct.Y = (int) (renct.Y + helpFont.Size * DPI);
                     }
+                    helpFont.Dispose();
 
 
+                    var addressFont = GetFont(g, lBarcodeInfo.Address, extarnalFont, areas[2].Width);
                     g.DrawString(lBarcodeInfo.Address,
-                                 GetFont(g, lBarcodeInfo.Address, extarnalFont, areas[2].Width),
+                                 addressFont,
                                  Brushes.Black,
                                  OffsetRectangle(areas[2]));
+                    if (addressFont != extarnalFont) addressFont.Dispose();
+                    var nameFont = GetFont(g, lBarcodeInfo.Name, extarnalFont, areas[3].Width);
                     g.DrawString(lBarcodeInfo.Name,
-                                 GetFont(g, lBarcodeInfo.Name, extarnalFont, areas[3].Width),
+                                 nameFont,
                                  Brushes.Black,
                                  OffsetRectangle(areas[3]));
+                    if (nameFont != extarnalFont) nameFont.Dispose();
                 }
+                extarnalFont.Dispose();
 
                 g.Flush();
             }

@@ -50,10 +50,12 @@ namespace CoreEngine.Print.Barcode {
                 var stringFormatVerticaly =new StringFormat(){LineAlignment = StringAlignment.Far, Alignment = StringAlignment.Center};
                 using (var showFont = new Font("arial", 0.19f, GraphicsUnit.Inch)) {
                     //0 дата печати
+                    var dateOfPrintFont = new Font("arial", 0.13f, GraphicsUnit.Inch);
                     g.DrawString(lBarcodeInfo.DateOfPrint,
-                                 new Font("arial", 0.13f, GraphicsUnit.Inch),
+                                 dateOfPrintFont,
                                  Brushes.Black,
                                  areas[0], stringFormatHorizontaly);
+                    dateOfPrintFont.Dispose();
 
                     // 1 номер попытки
                     g.DrawString(lBarcodeInfo.TryNumber.ToString(),
@@ -69,40 +71,54 @@ namespace CoreEngine.Print.Barcode {
                         // GetPhoneFont applies to the whole list.
                         var preparedPhones = PreparePhones(lBarcodeInfo.Phone);
 
+                        var preparedPhoneFont = GetPhoneFont(preparedPhones, phoneFont);
+                        var phoneFormat = new StringFormat { LineAlignment = StringAlignment.Center, Alignment = StringAlignment.Near };
                     g.DrawString(preparedPhones,
-                                 GetPhoneFont(preparedPhones, phoneFont),
+                                 preparedPhoneFont,
                                      Brushes.Black,
                                      areas[2],
-                                     new StringFormat { LineAlignment = StringAlignment.Center, Alignment = StringAlignment.Near });
+                                     phoneFormat);
 
+                    if (preparedPhoneFont != phoneFont) preparedPhoneFont.Dispose();
+                    phoneFormat.Dispose();
                     phoneFont.Dispose();
 
                     }
 
                     // 3 адрес
+                    var addressFont = GetFont(g, lBarcodeInfo.Address , showFont, areas[3].Width);
                     g.DrawString(lBarcodeInfo.Address,
-                                 GetFont(g, lBarcodeInfo.Address , showFont, areas[3].Width),
+                                 addressFont,
                                  Brushes.Black,
                                  areas[3]);
+                    if (addressFont != showFont) addressFont.Dispose();
 
                     // 4 получатель
+                    var nameFont = GetFont(g, lBarcodeInfo.Name, showFont, areas[4].Width);
                     g.DrawString(lBarcodeInfo.Name, 
-                                GetFont(g, lBarcodeInfo.Name, showFont, areas[4].Width), 
+                                nameFont, 
                                  Brushes.Black,
                                  areas[4]);
+                    if (nameFont != showFont) nameFont.Dispose();
 
                     // 5 пожелания
+                    var wishesFont = GetFont(g, lBarcodeInfo.Wishes, showFont, areas[5].Width);
                     g.DrawString(lBarcodeInfo.Wishes,
-                                GetFont(g, lBarcodeInfo.Wishes, showFont, areas[5].Width), 
+                                wishesFont, 
                                  Brushes.Black,
                                  areas[5]);
+                    if (wishesFont != showFont) wishesFont.Dispose();
 
                     // 6 ТИП АДРЕСА
+                    var receiverTypeBaseFont = new Font("arial", 0.5f, GraphicsUnit.Inch);
+                    var receiverTypeFont = GetFont(g, lBarcodeInfo.ReceiverType, receiverTypeBaseFont, areas[6].Width);
                     g.DrawString(lBarcodeInfo.ReceiverType,
-                                 GetFont(g, lBarcodeInfo.ReceiverType, new Font("arial", 0.5f, GraphicsUnit.Inch), areas[6].Width),
+                                 receiverTypeFont,
                                  Brushes.Black,
                                  areas[6],
                                  stringFormatHorizontaly);
+                    if (receiverTypeFont != receiverTypeBaseFont) receiverTypeFont.Dispose();
+                    receiverTypeBaseFont.Dispose();
 
                     // 7 дата доставки
                     if (!string.IsNullOrEmpty(lBarcodeInfo.DeliveryDate)) {
@@ -140,7 +156,9 @@ namespace CoreEngine.Print.Barcode {
                             // Scales the font so the wider of the two lines fills areas[7].
                             // Example: 0.16 in, a 120 px cell and an 80 px widest line give 0.24
                             // in.
+                            var firstDeliveryDataFont = deliveryDataFont;
                             deliveryDataFont = new Font(deliveryDataFont.Name, (float)(deliveryDataFont.Size * (areas[7].Width / MaxLenghtDeliveryDate)), FontStyle.Bold, GraphicsUnit.Inch);
+                            firstDeliveryDataFont.Dispose();
 
                         }
                         g.DrawString(lBarcodeInfo.DeliveryDate,
@@ -149,6 +167,7 @@ namespace CoreEngine.Print.Barcode {
 
                                      areas[7],
                                      stringFormatHorizontaly);
+                        deliveryDataFont.Dispose();
                     }
 
                     // 8 номер ШК
@@ -162,7 +181,9 @@ namespace CoreEngine.Print.Barcode {
                         // characters keep 0.22 in.
                         if (lBarcodeInfo.BarcodeNumber.Length > 7) {
 
+                            var firstBarcodeNumberFont = barcodeNumberFont;
                             barcodeNumberFont = new Font("arial", (float)(barcodeNumberFont.Size * (areas[7].Width / MaxLenghtBarNumb) * 1.9), FontStyle.Bold, GraphicsUnit.Inch);
+                            firstBarcodeNumberFont.Dispose();
                         }
 
 
@@ -174,6 +195,7 @@ namespace CoreEngine.Print.Barcode {
                     var minFont = new Font("arial", 0.15f, FontStyle.Bold, GraphicsUnit.Inch);
                     g.DrawString(lBarcodeInfo.NumberOfStop, minFont, Brushes.Black,
                                  areas[9], stringFormatHorizontaly);
+                    minFont.Dispose();
 
                 }
                 stringFormatHorizontaly.Dispose();
@@ -292,6 +314,7 @@ namespace CoreEngine.Print.Barcode {
                     areas[1] = OffsetRectangleRight(g, areas[1], timesFont, tryInfo);
                     areas[2] = OffsetRectangleRight(g, areas[2], timesFont, phoneInfo);
                     middle.Dispose();
+                    timesFont.Dispose();
 
                 };
 
@@ -346,6 +369,7 @@ namespace CoreEngine.Print.Barcode {
                     g.DrawString(stopNumber,
                                  helperFont ,Brushes.Black,
                                  Rectangle.Round(rect2), aligment);
+                    aligment.Dispose();
                     rect2 = new RectangleF(rect2.X + textSize, rect2.Y, rect2.Width - textSize, rect2.Height);
                     areas.Add(Rectangle.Round(rect2));
                     

@@ -37,40 +37,54 @@ namespace CoreEngine.Print.Barcode {
 
                     // Drawn into barcodeNumberRect without OffsetRectangle and anchored to its
                     // bottom-right corner.
+                    var barcodeFont = new Font("times new roman", barcodeNumberRect.Height / (float)DPI / 2,
+                                               FontStyle.Bold, GraphicsUnit.Inch);
+                    var farFormat = new StringFormat() { LineAlignment = StringAlignment.Far, Alignment = StringAlignment.Far };
                     g.DrawString(
                         lBarcodeInfo.BarcodeNumber,
-                        new Font("times new roman", barcodeNumberRect.Height / (float)DPI / 2,
-                                 FontStyle.Bold, GraphicsUnit.Inch),
+                        barcodeFont,
                         Brushes.Black,
                         barcodeNumberRect,
-                        new StringFormat() { LineAlignment = StringAlignment.Far, Alignment = StringAlignment.Far });
+                        farFormat);
+                    barcodeFont.Dispose();
+                    farFormat.Dispose();
 
-                    var font = new Font("times new roman", (float)(areas[0].Height / (float)DPI / 2.2),
+                    var baseFont = new Font("times new roman", (float)(areas[0].Height / (float)DPI / 2.2),
                                         FontStyle.Bold, GraphicsUnit.Inch);
 
-                    font = GetFont(g, lBarcodeInfo.Number, font, areas[0].Width);
+                    var font = GetFont(g, lBarcodeInfo.Number, baseFont, areas[0].Width);
 
                     g.DrawString(lBarcodeInfo.Number,
                                  font,
 
                                  Brushes.Black,
                                  OffsetRectangle(areas[0]), format);
+                    if (font != baseFont) font.Dispose();
+                    baseFont.Dispose();
+                    format.Dispose();
 
                     // The pallet number goes in areas[1], under the "Номер палеты:" caption drawn
                     // by DrawBaseBitmap.
+                    var palleteFont = GetFont(g, lBarcodeInfo.PalleteNumber, extarnalFont, areas[1].Width);
                     g.DrawString(lBarcodeInfo.PalleteNumber,
-                                 GetFont(g, lBarcodeInfo.PalleteNumber, extarnalFont, areas[1].Width), Brushes.Black,
+                                 palleteFont, Brushes.Black,
                                  OffsetRectangle(areas[1]));
+                    if (palleteFont != extarnalFont) palleteFont.Dispose();
 
+                    var addressFont = GetFont(g, lBarcodeInfo.Address, extarnalFont, areas[2].Width);
                     g.DrawString(lBarcodeInfo.Address,
-                                 GetFont(g, lBarcodeInfo.Address, extarnalFont, areas[2].Width),
+                                 addressFont,
                                  Brushes.Black,
                                  OffsetRectangle(areas[2]));
+                    if (addressFont != extarnalFont) addressFont.Dispose();
+                    var nameFont = GetFont(g, lBarcodeInfo.Name, extarnalFont, areas[3].Width);
                     g.DrawString(lBarcodeInfo.Name,
-                                 GetFont(g, lBarcodeInfo.Name, extarnalFont, areas[3].Width),
+                                 nameFont,
                                  Brushes.Black,
                                  OffsetRectangle(areas[3]));
+                    if (nameFont != extarnalFont) nameFont.Dispose();
                 }
+                extarnalFont.Dispose();
 
                 g.Flush();
             }
