@@ -75,17 +75,18 @@ namespace ImageStation
         /// </summary>
         private void _btnChooseFile_Click(object sender, EventArgs e)
         {
-            OpenFileDialog openFileDialog = new OpenFileDialog
+            using (OpenFileDialog openFileDialog = new OpenFileDialog
             {
                 Filter = Properties.Resources.PDFFiles,
                 Multiselect = false,
                 RestoreDirectory = true
-            };
-
-            // A cancelled browse leaves the previously chosen path in place.
-            if (openFileDialog.ShowDialog(this) == DialogResult.OK && !string.IsNullOrEmpty(openFileDialog.FileName))
+            })
             {
-                _txtBoxFilePath.Text = openFileDialog.FileName;
+                // A cancelled browse leaves the previously chosen path in place.
+                if (openFileDialog.ShowDialog(this) == DialogResult.OK && !string.IsNullOrEmpty(openFileDialog.FileName))
+                {
+                    _txtBoxFilePath.Text = openFileDialog.FileName;
+                }
             }
         }
 

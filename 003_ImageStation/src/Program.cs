@@ -23,12 +23,19 @@ namespace ImageStation
 			Application.ApplicationExit += Application_ApplicationExit;
 
 			// The named mutex admits one running copy. The one-second wait lets an exiting copy
-			// release it.
+			// release it, which it does as soon as its main form has closed.
 			using (System.Threading.Mutex mutex = new System.Threading.Mutex(false, "ImageStation.Program"))
 			{
 				if (mutex.WaitOne(TimeSpan.FromSeconds(1)))
 				{
-					RunApplication();
+					try
+					{
+						RunApplication();
+					}
+					finally
+					{
+						mutex.ReleaseMutex();
+					}
 				}
 				else
 				{

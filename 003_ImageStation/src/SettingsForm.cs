@@ -54,10 +54,11 @@ namespace ImageStation
         /// <summary>
         /// Items must expose Key and Value properties, used as the value and the display text. The
         /// flag is cleared while binding, so the SelectedIndexChanged events raised by the
-        /// rebinding do not enable Save.
+        /// rebinding do not enable Save, and then restored.
         /// </summary>
         private void BindComboBoxFromEnum(Type enumToBind, ComboBox comboBox)
         {
+            var settingsLoaded = _settingsLoaded;
             try
             {
                 _settingsLoaded = false;
@@ -71,7 +72,7 @@ namespace ImageStation
             }
             finally
             {
-                _settingsLoaded = true;
+                _settingsLoaded = settingsLoaded;
             }
         }
 

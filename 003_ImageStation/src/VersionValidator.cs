@@ -120,11 +120,13 @@ namespace ImageStation
 				// 100000 ms is 100 seconds.
 				request.Timeout = 100000;
 
-				WebResponse response = request.GetResponse();
-				StreamReader reader = new StreamReader(response.GetResponseStream());
-				string version = reader.ReadToEnd();
+				using (WebResponse response = request.GetResponse())
+				using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+				{
+					string version = reader.ReadToEnd();
 
-				return version;
+					return version;
+				}
 			}
 			catch
 			{ }
@@ -142,9 +144,11 @@ namespace ImageStation
 				_owner.FormClosing -= owner_FormClosing;
 			}
 
-			if (_thread != null)
+			// The worker clears the field when it ends, so it is read once.
+			Thread thread = _thread;
+			if (thread != null)
 			{
-				_thread.Abort();
+				thread.Abort();
 				_thread = null;
 			}
 		}

@@ -146,6 +146,11 @@ namespace ImageProcessingWin.Processing
 			{
 				components.Dispose();
 			}
+			// The working bitmap is the form's own; a saved result has been written out by now.
+			if (disposing && _imageProcess != null && _imageProcess.Image != null)
+			{
+				_imageProcess.Image.Dispose();
+			}
 			base.Dispose(disposing);
 		}
 
@@ -171,10 +176,8 @@ namespace ImageProcessingWin.Processing
 					_imageProcess.Image = null;
 				}
 
-				using (var sr = new StreamReader(_preViewControlOriginal.PictureBox.ImageLocation))
-				{
-					_imageProcess.Image = Image.FromStream(sr.BaseStream) as Bitmap;
-				}
+				// Loaded from the file's bytes, which the bitmap keeps for its whole life.
+				_imageProcess.Image = ImageHelper.LoadBitmap(_preViewControlOriginal.PictureBox.ImageLocation) as Bitmap;
 
 				IsChanged = false;
 			}
