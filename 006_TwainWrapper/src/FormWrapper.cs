@@ -46,11 +46,10 @@ namespace TwainWrapper
 			_scanProcessor = StartAnalyze(args);
 			if (_scanProcessor == null)
 			{
+				// Without arguments there is nothing to scan, and the hidden process ends.
+				Close();
 				return;
 			}
-			_scanProcessor.Feeder = true;
-			_scanProcessor.ShowIndicator = false;
-			_scanProcessor.ShowUI = false;
 			_scanProcessor.OnPostTransferEvent += OnPostTransfer;
 			_scanProcessor.OnPostAllTransfersEvent += OnPostAllTransfer;
 			_scanProcessor.OnBeforeTransferEvent += OnBeforeTransferEvent;
@@ -122,13 +121,15 @@ namespace TwainWrapper
 
 		private void OnPostTransfer(byte[] scan, string error, int countScaned)
 		{
+			// A page without image data is still reported, with an empty file name and its error.
+			string text = string.Empty;
 			if (scan != null)
 			{
-				string text = SaveHelperImageToTemp.GenearateFileName(_tmpDirName, countScaned);
+				text = SaveHelperImageToTemp.GenearateFileName(_tmpDirName, countScaned);
 				SaveHelperImageToTemp.SaveToFile(text, scan);
-				Console.WriteLine("OnPostTransfer;" + text + ";" + error + ";" + countScaned);
-				BreakScan();
 			}
+			Console.WriteLine("OnPostTransfer;" + text + ";" + error + ";" + countScaned);
+			BreakScan();
 		}
 
 		private void OnPostAllTransfer(string errorString)
@@ -204,7 +205,11 @@ namespace TwainWrapper
 			{
 				return null;
 			}
+			// Feeder on, indicator and driver UI off, unless the arguments say otherwise.
 			ScanProcessor scanProcessor = new ScanProcessor();
+			scanProcessor.Feeder = true;
+			scanProcessor.ShowIndicator = false;
+			scanProcessor.ShowUI = false;
 			string[] array = args;
 			foreach (string text in array)
 			{

@@ -62,5 +62,21 @@ namespace ImageStation.Tests
             Assert.Equal(expected, lines);
             Directory.Delete(root, true);
         }
+
+        [Fact]
+        public void WithoutArgumentsTheRunEnds()
+        {
+            var startInfo = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TwainWrapper.exe") + "\"");
+            startInfo.UseShellExecute = false;
+            using (var process = Process.Start(startInfo))
+            {
+                bool exited = process.WaitForExit(30000);
+                if (!exited)
+                {
+                    process.Kill();
+                }
+                Assert.True(exited);
+            }
+        }
     }
 }
