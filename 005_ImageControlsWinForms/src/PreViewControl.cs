@@ -573,7 +573,7 @@ namespace ImageControls.WinForms
 
                     infoText.AppendLine(Resources.Type + ":" + imgObj.GetFileExtension() + (string.IsNullOrEmpty(imgObj.FilePath) ? "" : "; " + Resources.Size + ":" + imgDescription.SizeToString()) +
                         (imgObj.PageIndex > 0 && imgObj.PageIndex != null ? "; " + Resources.Page + ": " + imgObj.PageIndex : ""));
-                    infoText.AppendLine(Resources.Resolution + ":" + imgDescription.Dimension.Height + "x" + imgDescription.Dimension.Width + "; Dpi: " + imgDescription.Dpi);
+                    infoText.AppendLine(Resources.Resolution + ":" + imgDescription.Dimension.Width + "x" + imgDescription.Dimension.Height + "; Dpi: " + imgDescription.Dpi);
                 }
             }
             this._infoPanel.Text = infoText.ToString();

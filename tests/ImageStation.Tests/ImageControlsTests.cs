@@ -116,7 +116,7 @@ namespace ImageStation.Tests
             Assert.Same(second, _preview.PictureBox.CurrentImageObject);
             var info = _preview.Controls[0].Controls.OfType<Label>().Single().Text;
             Assert.Contains("Имя файла: b.tif", info);
-            Assert.Contains("Разрешение:60x50", info);
+            Assert.Contains("Разрешение:50x60", info);
         }
 
         [Fact]

@@ -38,7 +38,7 @@ namespace License.Client.Helpers
             {
                 if (!File.Exists(Path.Combine(startPath, "license_log.txt")))
                 {
-                    File.Create(Path.Combine(startPath, "license_log.txt"));
+                    File.Create(Path.Combine(startPath, "license_log.txt")).Dispose();
                 }
             }
         }
@@ -68,7 +68,7 @@ namespace License.Client.Helpers
             {
                 if (!File.Exists(Path.Combine(startPath, "license_log.txt")))
                 {
-                    File.Create(Path.Combine(startPath, "license_log.txt"));
+                    File.Create(Path.Combine(startPath, "license_log.txt")).Dispose();
                 }
             }
         }
